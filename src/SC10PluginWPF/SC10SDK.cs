@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity.ServiceLocation;
 using Newtonsoft.Json;
 using Thorlabs.PluginInterfaces;
 using Thorlabs.WPF.SC10.Common;
@@ -116,8 +116,7 @@ namespace Thorlabs.WPF.SC10.Plugin
                         value = dataService.GetRepeatCount();
                         break;
                     case "GetEnable":
-                        dataService.GetEnableState();
-                        value = 0;
+                        value = dataService.GetEnableState() ? 1 : 0;
                         break;
                     default:
                         value = 0;

@@ -1,6 +1,6 @@
 using System;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity.ServiceLocation;
 using GalaSoft.MvvmLight.Messaging;
 using Thorlabs.PluginInterfaces;
 using Thorlabs.WPF.SC10.MessengerArgs;

@@ -41,7 +41,7 @@ namespace Thorlabs.WPF.SC10.Plugin
             catch { }
             if (resultArray == null || resultArray.Length == 0) return portList;
 
-            var result = resultArray.Where(result_ => !result_.StartsWith("\0")).ToList();
+            var result = resultArray.Where(result_ => !result_.StartsWith("\0", StringComparison.Ordinal)).ToList();
             if (result != null)
             {
                 for (var i = 0; i < result.Count; i += 2)

@@ -1,8 +1,8 @@
 using System;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity.ServiceLocation;
 using Thorlabs.PluginInterfaces;
 using Thorlabs.WPF.SC10.MessengerArgs;
 using Thorlabs.WPF.SC10.View;

@@ -96,7 +96,7 @@ namespace Thorlabs.WPF.SC10.ViewModel
             DownloadSoftwareUpdateCommand = new RelayCommand(this.OnDownloadSoftwareUpdate);
 
             softwareUpdateService = new SoftwareUpdateService();
-            _localizationService = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ILocalizationService>();
+            _localizationService = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILocalizationService>();
 
             //when open software update UI , check the software version
             OnCheckSoftwareUpdate();

@@ -1,7 +1,7 @@
 using Thorlabs.WPF.SC10.Extension;
 using Thorlabs.WPF.SC10.Model;
 using Thorlabs.WPF.SharedLibrary.DataServices;
-using Microsoft.Practices.Unity;
+using Unity.ServiceLocation;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

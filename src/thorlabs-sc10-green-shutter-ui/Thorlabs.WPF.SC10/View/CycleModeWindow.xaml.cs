@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity.ServiceLocation;
 using Thorlabs.WPF.SC10.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,6 @@
 using Thorlabs.WPF.SC10.ViewModel;
 using Thorlabs.WPF.SharedLibrary.Control;
-using Microsoft.Practices.Unity;
+using Unity.ServiceLocation;
 using Microsoft.Win32;
 using System;
 using System.IO;

@@ -14,8 +14,8 @@ namespace Thorlabs.WPF.SC10.View
         public SettingsView(MainViewModel mainViewModel)
         {
             this.InitializeComponent();
-            this.DataContext = mainViewModel;
             _mainViewModel = mainViewModel;
+            this.DataContext = mainViewModel;
         }
 
         private void OnTriggerModeChanged(object sender, RoutedEventArgs e)

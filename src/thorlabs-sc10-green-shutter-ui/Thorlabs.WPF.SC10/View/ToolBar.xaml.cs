@@ -1,6 +1,6 @@
 using Thorlabs.WPF.SC10.ViewModel;
 using Thorlabs.WPF.SharedLibrary;
-using Microsoft.Practices.Unity;
+using Unity.ServiceLocation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
