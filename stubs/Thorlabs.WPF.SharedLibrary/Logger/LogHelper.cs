@@ -8,6 +8,11 @@ namespace Thorlabs.WPF.SharedLibrary.Logger
     {
         private static readonly object _lock = new object();
 
+        internal static string LogPath
+        {
+            get { return Path.Combine(ThorlabsProduct.GetLocalApplicationDataDir(), "log.txt"); }
+        }
+
         public static void Error(string message)
         {
             Write(message);
@@ -27,8 +32,7 @@ namespace Thorlabs.WPF.SharedLibrary.Logger
         {
             lock (_lock)
             {
-                File.AppendAllText(Path.Combine(ThorlabsProduct.GetLocalApplicationDataDir(), "log.txt"),
-                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ERROR " + text + Environment.NewLine);
+                File.AppendAllText(LogPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ERROR " + text + Environment.NewLine);
             }
         }
     }
