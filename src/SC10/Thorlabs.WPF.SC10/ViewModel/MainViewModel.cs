@@ -58,6 +58,7 @@ namespace Thorlabs.WPF.SC10.ViewModel
                 if (value == model.Mode) return;
                 if (IsEnabled) dataService.ToggleEnable();
                 if (IsEnabled) System.Threading.Thread.Sleep(500);
+                IsEnabled = false;
                 dataService.SetMode(value);
             }
         }
@@ -75,6 +76,7 @@ namespace Thorlabs.WPF.SC10.ViewModel
                 if (value == model.TriggerMode) return;
                 if (IsEnabled) dataService.ToggleEnable();
                 if (IsEnabled) System.Threading.Thread.Sleep(500);
+                IsEnabled = false;
                 dataService.SetTriggerMode(value);
             }
         }
