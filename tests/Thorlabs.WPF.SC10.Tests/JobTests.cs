@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Thorlabs.PluginInterfaces;
+using Thorlabs.WPF.SC10.Model;
 using Thorlabs.WPF.SC10.Plugin;
 using Thorlabs.WPF.SC10.ViewModel;
 using Thorlabs.WPF.SharedLibrary;
@@ -22,6 +24,14 @@ namespace Thorlabs.WPF.SC10.Tests
             string devices;
             Assert.Equal(1, new SC10PluginEntry().GetAvailableDevices(out devices));
             Assert.Equal("COM3,COM4", devices);
+
+            // the connect window lists each device as a ConnectModel, and its binding listens through INotifyPropertyChanged
+            var changed = new List<string>();
+            INotifyPropertyChanged device = new ConnectModel();
+            device.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            ((ConnectModel)device).Port = "COM3";
+            ((ConnectModel)device).Description = "SC10";
+            Assert.Equal(new[] { "Port", "Description" }, changed);
         }
 
         [Fact]
@@ -107,6 +117,18 @@ namespace Thorlabs.WPF.SC10.Tests
                 Assert.Equal(1, plugin.DataService.GetTriggerMode());
                 plugin.Main.TriggerMode = 2;
                 Assert.Equal(1, plugin.DataService.GetTriggerMode());
+
+                // as a profile loads: run mode, then trigger mode, on an enabled shutter before the polling reads it again
+                if (!plugin.DataService.GetEnableState())
+                {
+                    plugin.DataService.ToggleEnable();
+                }
+                PluginServices.WaitFor(() => plugin.Main.IsEnabled && plugin.Main.TriggerMode == 1);
+                plugin.PoolingService.StopPooling();
+                plugin.Main.RunMode = plugin.Main.RunMode % 5 + 1;
+                plugin.Main.TriggerMode = 0;
+                Assert.Equal(0, plugin.DataService.GetTriggerMode());
+                Assert.False(plugin.DataService.GetEnableState());
             }
         }
 

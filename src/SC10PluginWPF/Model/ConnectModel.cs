@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Thorlabs.WPF.SC10.Model
 {
-    public class ConnectModel
+    public class ConnectModel : INotifyPropertyChanged
     {
         private string _port;
 
