@@ -27,10 +27,10 @@ namespace Thorlabs.WPF.SC10.Tests
 
             // the connect window lists each device as a ConnectModel, and its binding listens through INotifyPropertyChanged
             var changed = new List<string>();
-            INotifyPropertyChanged device = new ConnectModel();
-            device.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            ((ConnectModel)device).Port = "COM3";
-            ((ConnectModel)device).Description = "SC10";
+            var device = new ConnectModel();
+            ((INotifyPropertyChanged)device).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            device.Port = "COM3";
+            device.Description = "SC10";
             Assert.Equal(new[] { "Port", "Description" }, changed);
         }
 
