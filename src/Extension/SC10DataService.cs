@@ -24,7 +24,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetId(_deviceHandle, buffer);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetDeviceId Failed");
             else
                 return Encoding.UTF8.GetString(buffer, 0, 255).Trim('\0', '\r');
@@ -38,7 +38,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetBaudRate(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetBaudRate Failed");
             else
                 return value;
@@ -52,7 +52,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetMode(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetMode Failed");
             else
                 return value;
@@ -66,7 +66,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetEnableState(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetEnableState Failed");
             else
             {
@@ -85,7 +85,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetClosedState(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetClosedState Failed");
             else
             {
@@ -104,7 +104,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetInterlockTripped(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetInterlockTripped Failed");
             else
             {
@@ -123,7 +123,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetTriggerMode(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetTriggerMode Failed");
             else
                 return value;
@@ -137,7 +137,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetExternalTriggerMode(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetExTriggerMode Failed");
             else
                 return value;
@@ -151,7 +151,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetRepeatCount(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetRepeatCount Failed");
             else
                 return value;
@@ -165,7 +165,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetOpenTime(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetOpenTime Failed");
             else
                 return value;
@@ -179,7 +179,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetCloseTime(_deviceHandle, ref value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetCloseTime Failed");
             else
                 return value;
@@ -191,7 +191,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.ToggleEnable(_deviceHandle);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("ToggleEnable Failed");
             else
                 return true;
@@ -205,7 +205,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.GetStat(_deviceHandle, buffer);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("GetStat Failed");
             else
             {
@@ -226,7 +226,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetBaudRate(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetBaudRate Failed");
             else
                 return true;
@@ -238,7 +238,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetMode(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetMode Failed");
             else
                 return true;
@@ -250,7 +250,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetRepeatCount(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetRepeatCount Failed");
             else
                 return true;
@@ -262,7 +262,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetTriggerMode(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetTriggerMode Failed");
             else
                 return true;
@@ -275,7 +275,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetExternalTriggerMode(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetExTriggerMode Failed");
             else
                 return true;
@@ -287,7 +287,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetOpenTime(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetOpenTime Failed");
             else
                 return true;
@@ -299,7 +299,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SetCloseTime(_deviceHandle, value);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SetCloseTime Failed");
             else
                 return true;
@@ -311,7 +311,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.SaveSettings(_deviceHandle);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("SaveSettings Failed");
             else
                 return true;
@@ -323,7 +323,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.StoreConfiguration(_deviceHandle);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("StoreConfiguration Failed");
             else
                 return true;
@@ -335,7 +335,7 @@ namespace Thorlabs.WPF.SC10.Extension
             {
                 return SC10CommandProvider.LoadConfiguration(_deviceHandle);
             });
-            if ((int)res != 0)
+            if (res != 0)
                 throw new DeviceException("LoadConfiguration Failed");
             else
                 return true;

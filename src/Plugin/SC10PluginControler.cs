@@ -31,11 +31,9 @@ namespace Thorlabs.WPF.SC10.Plugin
 
 
 
-            var toolBar = pluginUi.GetTopView() as View.ToolBar;
-            _toolBarViewModel = (toolBar).DataContext as ToolBarViewModel;
+            _toolBarViewModel = pluginUi.GetTopView().DataContext as ToolBarViewModel;
 
-            var mainView = pluginUi.GetMainView();
-            _mainViewModel = (mainView).DataContext as MainViewModel;
+            _mainViewModel = pluginUi.GetMainView().DataContext as MainViewModel;
         }
 
         public override void Connect(string id)
