@@ -3,6 +3,7 @@ using Unity.ServiceLocation;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
+using Thorlabs.WPF.SC10.Common;
 using Thorlabs.WPF.SC10.Extension;
 using Thorlabs.WPF.SC10.MessengerArgs;
 using Thorlabs.WPF.SC10.Model;
@@ -642,8 +643,8 @@ namespace Thorlabs.WPF.SC10.ViewModel
                 return 1;
             }
 
-            if (profile.Mode < 1 || profile.Mode > 5 || profile.OpenTime < 1 || profile.OpenTime > 999999 || profile.CloseTime < 1 || profile.CloseTime > 999999
-                || profile.RepeatCount < 1 || profile.RepeatCount > 99)
+            if (profile.Mode < 1 || profile.Mode > 5 || profile.OpenTime < SC10Product.MinOpenCloseTime || profile.OpenTime > SC10Product.MaxOpenCloseTime || profile.CloseTime < SC10Product.MinOpenCloseTime || profile.CloseTime > SC10Product.MaxOpenCloseTime
+                || profile.RepeatCount < SC10Product.MinRepeatCount || profile.RepeatCount > SC10Product.MaxRepeatCount)
             {
                 return 2;
             }
