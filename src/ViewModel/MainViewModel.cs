@@ -591,13 +591,13 @@ namespace Thorlabs.WPF.SC10.ViewModel
             System.Security.AccessControl.DirectorySecurity dSecurity = dinfo.GetAccessControl();
             if (dSecurity == null) return false;
 
-            const int EXECUTE = (int)(System.Security.AccessControl.FileSystemRights.CreateDirectories
+            const int WRITE_RIGHTS = (int)(System.Security.AccessControl.FileSystemRights.CreateDirectories
                                                             | System.Security.AccessControl.FileSystemRights.CreateFiles
                                                             | System.Security.AccessControl.FileSystemRights.Write);
 
 
             var rules = dSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)).Cast<System.Security.AccessControl.FileSystemAccessRule>()
-                                   .Where(rule => (EXECUTE & (int)rule.FileSystemRights) == EXECUTE);
+                                   .Where(rule => (WRITE_RIGHTS & (int)rule.FileSystemRights) == WRITE_RIGHTS);
 
             foreach (var rule in rules)
             {
